@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using Microsoft.Office.Interop.OneNote;
 using OneNoteGardeBex.Logging;
 using OneNoteGardeBex.OneNote;
-using OneNoteGardeBex.ShellForm;
 using OneNoteGardeBex.UI;
 using OneNoteGardeBex.UI.ThemedControls;
 
