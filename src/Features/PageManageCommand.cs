@@ -125,14 +125,16 @@ namespace OneNoteGardeBex.Features
 
                 UndoManager.PushHierarchy(sectionId, xml, Strings.Undo_Action("pinpage"));
                 var block = blocks[blockIdx];
+                var current = block.First(p => OneNoteHelper.GetId(p) == pageId);
                 List<XElement> top;
                 // When the current page is itself a subpage, only that page is pinned and its
                 // subpage markers are stripped, so it becomes a top-level page at the new
                 // position. The rest of its parent's block stays where it was. When the page is a
                 // block's first page, its whole block moves with it.
-                if (IsSubPage(block[0]))
+                if (IsSubPage(current))
                 {
-                    var copy = CopyPage(block[0]);
+                    block = new List<XElement> { current };
+                    var copy = CopyPage(current);
                     // Both markers are removed because IsSubPage treats either one alone as
                     // meaning subpage.
                     copy.Attribute("isSubPage")?.Remove();
@@ -143,9 +145,9 @@ namespace OneNoteGardeBex.Features
                 {
                     top = block.Select(p => CopyPage(p)).ToList();
                 }
-                // Every other block keeps its relative order. Only the chosen block, or the single
+                // Every other page keeps its relative order. Only the chosen block, or the single
                 // promoted page, moves to the top or the bottom.
-                var rest = blocks.Where((b, i) => i != blockIdx).SelectMany(b => b).Select(p => CopyPage(p)).ToList();
+                var rest = pages.Where(p => !block.Contains(p)).Select(p => CopyPage(p)).ToList();
                 var newSection = new XElement(OneNs + "Section", new XAttribute("ID", sectionId));
                 if (toTop)
                 {
@@ -773,14 +775,15 @@ namespace OneNoteGardeBex.Features
 
         /// <summary>
         /// A page counts as a subpage if isSubPage is "true" (any case) or pageLevel parses to a
-        /// number above zero. A missing or unparseable level counts as top level.
+        /// number above one, since OneNote gives top-level pages level 1. A missing or unparseable
+        /// level counts as top level.
         /// </summary>
         private static bool IsSubPage(XElement page)
         {
             if (string.Equals((string)page.Attribute("isSubPage"), "true", StringComparison.OrdinalIgnoreCase))
                 return true;
             int level;
-            return int.TryParse((string)page.Attribute("pageLevel"), out level) && level > 0;
+            return int.TryParse((string)page.Attribute("pageLevel"), out level) && level > 1;
         }
 
         private static bool IsHeading(XElement oe)
