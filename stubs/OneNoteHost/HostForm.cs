@@ -42,19 +42,20 @@ namespace OneNoteHost
             _addIn.OnConnection(app, ext_ConnectMode.ext_cm_Startup, null, ref custom);
             var ribbon = XDocument.Parse(_addIn.GetCustomUI("Microsoft.OneNote")).Root;
             var tab = ribbon.Descendants(UiNs + "tab").FirstOrDefault();
-            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 190, AutoScroll = true };
+            var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 130, AutoScroll = true, WrapContents = false };
             Controls.Add(bar);
             if (tab != null)
             {
                 Text = Call<string>(tab, "getLabel") + " - OneNote (stand-in)";
                 foreach (var group in tab.Elements(UiNs + "group"))
                 {
-                    var box = new GroupBox { Text = Call<string>(group, "getLabel"), AutoSize = true };
-                    var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, MaximumSize = new Size(560, 0) };
+                    int columns = (group.Elements(UiNs + "button").Count() + 1) / 2;
+                    var box = new GroupBox { Text = Call<string>(group, "getLabel"), Size = new Size(columns * 116 + 12, 112) };
+                    var panel = new FlowLayoutPanel { Dock = DockStyle.Fill };
                     foreach (var button in group.Elements(UiNs + "button"))
                     {
                         string id = (string)button.Attribute("id");
-                        var control = new Button { Width = 92, Height = 40, TextImageRelation = TextImageRelation.ImageBeforeText };
+                        var control = new Button { Width = 110, Height = 40, TextImageRelation = TextImageRelation.ImageBeforeText };
                         control.Click += (s, e) => Press(id);
                         _controls[id] = button;
                         _buttons[id] = control;

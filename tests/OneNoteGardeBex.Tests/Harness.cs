@@ -107,7 +107,7 @@ namespace OneNoteGardeBex.Tests
 
         public static void ClickResult(Form form, params DialogResult[] results)
         {
-            var button = All<Button>(form).FirstOrDefault(b => results.Contains(b.DialogResult));
+            var button = All<Button>(form).FirstOrDefault(b => results.Any(r => b.DialogResult == r || b.Text == r.ToString()));
             if (button != null) button.PerformClick();
             else form.Close();
         }
