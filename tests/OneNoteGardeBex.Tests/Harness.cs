@@ -130,8 +130,12 @@ namespace OneNoteGardeBex.Tests
             switch (dialog)
             {
                 case FileDialog file:
-                    var names = string.Join(" ", ((string[])value).Select(v => "\"" + v + "\""));
-                    Field<ComboBox>(file, "fileNameComboBox").Text = ((string[])value).Length == 1 ? ((string[])value)[0] : names;
+                    var paths = (string[])value;
+                    // The file type whose pattern names the first file's extension is chosen first.
+                    var patterns = file.Filter.Split('|').Where((part, i) => i % 2 == 1).ToList();
+                    int type = patterns.FindIndex(p => p.Contains("*" + Path.GetExtension(paths[0])));
+                    if (type >= 0) Field<ComboBox>(file, "fileTypeComboBox").SelectedIndex = type;
+                    Field<ComboBox>(file, "fileNameComboBox").Text = paths.Length == 1 ? paths[0] : string.Join(" ", paths.Select(v => "\"" + v + "\""));
                     Field<Button>(file, "openSaveButton").PerformClick();
                     break;
                 case FolderBrowserDialog folder:

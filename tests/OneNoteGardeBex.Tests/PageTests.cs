@@ -160,7 +160,7 @@ namespace OneNoteGardeBex.Tests
             {
                 h.Press("btnPageMove", f =>
                 {
-                    Assert.Equal(new object[] { "会议", "Archive / 2023", "Archive / Old ideas" }, All<ListBox>(f).Single().Items.Cast<object>().ToArray());
+                    Assert.Equal(new object[] { "会议", "Archive / History", "Archive / Old ideas" }, All<ListBox>(f).Single().Items.Cast<object>().ToArray());
                     Ok(f);
                 });
                 Assert.Equal(new[] { "周一例会", "Retro", "Meeting notes", "agenda details" }, Pages(h, "会议"));
