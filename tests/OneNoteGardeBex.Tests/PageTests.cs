@@ -134,6 +134,8 @@ namespace OneNoteGardeBex.Tests
                 Assert.Contains("Total paragraphs: 10", lines);
                 Assert.Contains("Non-empty: 8", lines);
                 Assert.Contains("Empty: 2", lines);
+                Assert.Contains("Total chars (w/ spaces): 113", lines);
+                Assert.Contains("Total chars (w/o spaces): 100", lines);
                 Assert.Contains("Images: 1", lines);
                 Assert.Contains("Attachments: 0", lines);
             }
