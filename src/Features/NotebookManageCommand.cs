@@ -21,15 +21,14 @@ namespace OneNoteGardeBex.Features
             if (provider == null) return;
             try
             {
-                string xml = provider.GetHierarchyXml(null, HierarchyScope.hsNotebooks);
-                var notebooks = XDocument.Parse(xml).Root?.Elements(OneNs + "Notebook").ToList() ?? new List<XElement>();
+                var notebooks = provider.GetAllNotebooks();
                 if (notebooks.Count < 2)
                 {
                     Msg.Info(Strings.Notebook_NeedTwo);
                     return;
                 }
 
-                UndoManager.PushHierarchy(string.Empty, xml, Strings.Undo_Action("sortnotebooks"));
+                UndoManager.PushHierarchy(string.Empty, provider.GetHierarchyXml(null, HierarchyScope.hsNotebooks), Strings.Undo_Action("sortnotebooks"));
                 var sorted = OneNoteHelper.SortElementsByName(notebooks, true);
                 var change = OneNoteHelper.BuildHierarchyChange(string.Empty, sorted);
                 provider.UpdateHierarchy(change.ToString(SaveOptions.DisableFormatting));

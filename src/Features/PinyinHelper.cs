@@ -38,7 +38,7 @@ namespace OneNoteGardeBex.Features
         }
 
         /// <summary>The reading with tone marks, or null for a character that is not in the table.</summary>
-        public static string GetReading(char c)
+        private static string GetReading(char c)
         {
             string reading;
             return Readings.TryGetValue(c, out reading) ? reading : null;
