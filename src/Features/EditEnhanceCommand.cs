@@ -378,10 +378,9 @@ namespace OneNoteGardeBex.Features
                     if (cdata == null) continue;
 
                     var html = cdata.Value;
-                    // Case is converted on the text with HTML removed, then written back by
-                    // replacing that exact string in the HTML. When tags or entities split the
-                    // text, the stripped text does not occur in the HTML and the paragraph stays
-                    // unchanged even though it is counted.
+                    // Case is converted on the text with HTML removed, then laid back over the
+                    // visible characters of the HTML in order, so tags and entities stay as they
+                    // are; a paragraph counts only when its HTML changed.
                     var text = PageParser.StripHtml(html);
                     if (string.IsNullOrWhiteSpace(text)) continue;
 
@@ -406,9 +405,10 @@ namespace OneNoteGardeBex.Features
                         default: continue;
                     }
 
-                    if (result != text)
+                    var converted = LayOverVisibleText(html, result);
+                    if (converted != html)
                     {
-                        cdata.Value = html.Replace(text, result);
+                        cdata.Value = converted;
                         convertedCount++;
                     }
                 }
@@ -430,6 +430,30 @@ namespace OneNoteGardeBex.Features
                 Logger.Error("CaseConvert failed", ex);
                 Msg.Error(Strings.Edit_CaseError(ex.Message));
             }
+        }
+
+        /// <summary>
+        /// Writes text, as long as the visible text of html, over html's visible characters in
+        /// order; tags and entities pass through unchanged, each entity standing for as many
+        /// characters as it decodes to.
+        /// </summary>
+        private static string LayOverVisibleText(string html, string text)
+        {
+            var result = new System.Text.StringBuilder(html.Length);
+            var index = 0;
+            foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(html, "<[^>]*>|&[^&;<]*;|[^<&]+|[<&]"))
+            {
+                var value = match.Value;
+                if (value.Length > 1 && (value[0] == '<' || value[0] == '&'))
+                {
+                    result.Append(value);
+                    if (value[0] == '&') index += WebUtility.HtmlDecode(value).Length;
+                    continue;
+                }
+                result.Append(text, index, value.Length);
+                index += value.Length;
+            }
+            return result.ToString();
         }
 
         private static string SwapCase(string text)
@@ -559,7 +583,7 @@ namespace OneNoteGardeBex.Features
                 sb.AppendLine(Strings.IsChinese ? "日  一  二  三  四  五  六" : "Su  Mo  Tu  We  Th  Fr  Sa");
 
                 // Leading spaces for first row
-                sb.Append(new string(' ', startDow * 3));
+                sb.Append(new string(' ', startDow * 4));
 
                 // Each day takes four characters, "[ 5]" for today or "  5 " otherwise.
                 for (var day = 1; day <= daysInMonth; day++)

@@ -36,7 +36,7 @@ namespace OneNoteGardeBex.UI
         }
 
         /// <summary>
-        /// Info, Warn and Error fall back to the app title when no caption is given.
+        /// Info, Warn, Error and Confirm fall back to the app title when no caption is given.
         /// </summary>
         public static void Info(string text, string caption = null)
         {
@@ -55,7 +55,7 @@ namespace OneNoteGardeBex.UI
 
         public static bool Confirm(string text, string caption = null)
         {
-            return Show(text, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+            return Show(text, caption ?? Strings.AppTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
         }
 
         public static DialogResult ShowDialog(Form form)

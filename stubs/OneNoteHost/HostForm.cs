@@ -50,12 +50,12 @@ namespace OneNoteHost
                 foreach (var group in tab.Elements(UiNs + "group"))
                 {
                     int columns = (group.Elements(UiNs + "button").Count() + 1) / 2;
-                    var box = new GroupBox { Text = Call<string>(group, "getLabel"), Size = new Size(columns * 116 + 12, 112) };
+                    var box = new GroupBox { Text = Call<string>(group, "getLabel").Replace("&", "&&"), Size = new Size(columns * 116 + 12, 112) };
                     var panel = new FlowLayoutPanel { Dock = DockStyle.Fill };
                     foreach (var button in group.Elements(UiNs + "button"))
                     {
                         string id = (string)button.Attribute("id");
-                        var control = new Button { Width = 110, Height = 40, TextImageRelation = TextImageRelation.ImageBeforeText };
+                        var control = new Button { AutoSize = true, MinimumSize = new Size(110, 40), UseMnemonic = false, TextImageRelation = TextImageRelation.ImageBeforeText };
                         control.Click += (s, e) => Press(id);
                         _controls[id] = button;
                         _buttons[id] = control;
@@ -67,6 +67,13 @@ namespace OneNoteHost
             }
             Call<object>(ribbon, "onLoad", this);
             Invalidate();
+            // The buttons have grown to their labels; each group takes its wider row.
+            foreach (GroupBox box in bar.Controls)
+            {
+                var row = box.Controls[0].Controls.Cast<Control>().ToList();
+                int columns = (row.Count + 1) / 2;
+                box.Width = Math.Max(row.Take(columns).Sum(b => b.Width + 6), row.Skip(columns).Sum(b => b.Width + 6)) + 12;
+            }
 
             _tree.AfterSelect += (s, e) =>
             {
@@ -148,6 +155,7 @@ namespace OneNoteHost
             _tree.Nodes.Clear();
             AddNodes(_tree.Nodes, store);
             _tree.ExpandAll();
+            _tree.SelectedNode?.EnsureVisible();
             _tree.EndUpdate();
             var page = store.Descendants(OneNs + "Page").FirstOrDefault(p => (string)p.Attribute("isCurrentlyViewed") == "true");
             _page.Text = page == null ? "" : (string)page.Attribute("name") + Environment.NewLine + Environment.NewLine

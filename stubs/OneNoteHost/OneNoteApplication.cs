@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Xml.Linq;
 using Microsoft.Office.Interop.OneNote;
 using OneNoteGardeBex.OneNote.Interop;
@@ -87,11 +88,13 @@ namespace OneNoteHost
             {
                 var changed = XElement.Parse(pageChangesXml);
                 var page = FindPage((string)changed.Attribute("ID"));
-                string name = (string)changed.Attribute("name")
-                    ?? changed.Element(OneNs + "Title")?.Descendants(OneNs + "T").Select(t => OneNoteGardeBex.OneNote.PageParser.StripHtml(t.Value)).FirstOrDefault()
+                // OneNote names a page after its title and keeps a creation date it is given.
+                string name = changed.Element(OneNs + "Title")?.Descendants(OneNs + "T").Select(t => OneNoteGardeBex.OneNote.PageParser.StripHtml(t.Value)).FirstOrDefault()
+                    ?? (string)changed.Attribute("name")
                     ?? (string)page.Attribute("name");
                 page.ReplaceNodes(changed.Elements());
                 page.SetAttributeValue("name", name);
+                if (changed.Attribute("dateTime") != null) page.SetAttributeValue("dateTime", (string)changed.Attribute("dateTime"));
                 page.SetAttributeValue("lastModifiedTime", Now());
                 Save();
             }
@@ -210,6 +213,10 @@ namespace OneNoteHost
         /// </summary>
         private void ApplyHierarchy(XElement change, XElement target)
         {
+            // A page renamed here takes the new name as its title too, as in OneNote.
+            string newName = (string)change.Attribute("name");
+            if (newName != null && newName != (string)target.Attribute("name"))
+                target.Element(OneNs + "Title")?.Descendants(OneNs + "T").FirstOrDefault()?.ReplaceNodes(new XCData(WebUtility.HtmlEncode(newName)));
             foreach (var attr in new[] { "name", "color" })
                 if (change.Attribute(attr) != null) target.SetAttributeValue(attr, (string)change.Attribute(attr));
             if (target.Name == OneNs + "Page")

@@ -4,6 +4,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace OneNoteHost
@@ -19,7 +21,20 @@ namespace OneNoteHost
             Application.EnableVisualStyles();
             var form = new HostForm(new OneNoteApplication(store));
             form.Shown += (s, e) => { foreach (var id in args.Skip(1)) form.Press(id); };
-            Application.Run(form);
+            // Mono's X11 driver: every scroll (the notebook tree, the page, the ribbon) copies the
+            // area and then waits in XIfEvent for the X server's NoExpose answer. The add-in's UI
+            // thread reads every event off the same X connection under XlibLock, and when it takes
+            // that answer first, the wait never ends. This thread holds the lock while it handles
+            // its messages, so the answer is left for it.
+            var xlib = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11")?
+                .GetField("XlibLock", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
+            if (xlib == null) { Application.Run(form); return; }
+            lock (xlib) form.Show();
+            while (form.Visible)
+            {
+                lock (xlib) Application.DoEvents();
+                Thread.Sleep(10);
+            }
         }
     }
 }

@@ -82,6 +82,7 @@ namespace OneNoteGardeBex.Tests
         {
             using (var h = new Harness())
             {
+                string zebra = h.Id("Zebra plan"), meeting = h.Id("Meeting notes");
                 h.NavigateTo("Zebra plan");
                 var expected = new[] { "STRIPES AND MORE STRIPES.", "stripes and more stripes.", "Stripes and more stripes.",
                     "Stripes And More Stripes.", "sTRIPES aND mORE sTRIPES." };
@@ -89,8 +90,15 @@ namespace OneNoteGardeBex.Tests
                 for (int i = 0; i < choices.Length; i++)
                 {
                     h.Press("btnCaseConvert", f => Click(f, choices[i]));
-                    Assert.Equal(expected[i], FirstText(h, "Zebra plan"));
+                    Assert.Equal(expected[i], FirstText(h, zebra));
                 }
+
+                h.NavigateTo("Meeting notes");
+                h.Press("btnCaseConvert", f => Click(f, "UPPERCASE"));
+                Assert.Equal("AGENDA FOR THE <span style=\"font-weight:bold\">Q2</span> REVIEW &amp; PLAN", FirstText(h, meeting));
+                Assert.Equal("Converted 7 paragraph(s).", h.LastMessage);
+                h.Press("btnCaseConvert", f => Click(f, "UPPERCASE"));
+                Assert.Equal("No text to convert.", h.LastMessage);
             }
         }
 
@@ -118,6 +126,7 @@ namespace OneNoteGardeBex.Tests
                 Assert.Equal("Su  Mo  Tu  We  Th  Fr  Sa", lines[1]);
                 Assert.Contains(string.Format("[{0,2}]", now.Day), string.Join("", lines.Skip(2)));
                 Assert.Contains(string.Format(" {0,2}", DateTime.DaysInMonth(now.Year, now.Month)), lines.Last());
+                Assert.Equal(lines[2].IndexOf('1'), lines[3].IndexOf('8'));
             }
         }
 

@@ -54,7 +54,7 @@ namespace OneNoteGardeBex.Tests
 
         public XElement Store => XElement.Load(StorePath);
 
-        public XElement Page(string name) => Store.Descendants(OneNs + "Page").First(p => (string)p.Attribute("name") == name);
+        public XElement Page(string nameOrId) => Store.Descendants(OneNs + "Page").First(p => (string)p.Attribute("name") == nameOrId || (string)p.Attribute("ID") == nameOrId);
 
         public XElement Section(string name) => Store.Descendants(OneNs + "Section").First(p => (string)p.Attribute("name") == name);
 
