@@ -27,7 +27,9 @@ namespace OneNoteHost
         private readonly Dictionary<string, Button> _buttons = new Dictionary<string, Button>();
         private readonly ToolTip _tips = new ToolTip();
         private readonly TreeView _tree = new TreeView { Dock = DockStyle.Left, Width = 300, HideSelection = false };
-        private readonly TextBox _page = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both };
+        // A label, not a text box: Mono's text caret is shared by all threads, and the add-in's
+        // dialogs draw it while this thread frees it.
+        private readonly Label _page = new Label { AutoSize = true, UseMnemonic = false };
         private bool _refreshing;
 
         public HostForm(OneNoteApplication app)
@@ -35,7 +37,9 @@ namespace OneNoteHost
             _app = app;
             Text = "OneNote (stand-in)";
             Size = new Size(1200, 760);
-            Controls.Add(_page);
+            var pagePanel = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
+            pagePanel.Controls.Add(_page);
+            Controls.Add(pagePanel);
             Controls.Add(_tree);
 
             Array custom = new object[0];
