@@ -19,6 +19,7 @@ namespace OneNoteGardeBex.Features
     public static class EditEnhanceCommand
     {
         private static readonly XNamespace OneNs = "http://schemas.microsoft.com/office/onenote/2013/onenote";
+        private static readonly string[] ContentNames = { "Image", "Table", "InkParagraph", "InkWord", "InsertedFile", "MediaFile" };
 
         public static void FindReplace()
         {
@@ -282,9 +283,12 @@ namespace OneNoteGardeBex.Features
                     if (oe.Ancestors(OneNs + "Title").Any()) continue;
                     var t = oe.Element(OneNs + "T");
                     // A paragraph counts as empty when it has no T element or its text, with HTML
-                    // removed, is only whitespace.
+                    // removed, is only whitespace, and neither it nor its child paragraphs hold an
+                    // image, table, ink, file or text.
                     if (t == null || string.IsNullOrWhiteSpace(PageParser.StripHtml(t.Value)))
                     {
+                        if (oe.Descendants().Any(e => ContentNames.Contains(e.Name.LocalName)
+                            || e.Name == OneNs + "T" && !string.IsNullOrWhiteSpace(PageParser.StripHtml(e.Value)))) continue;
                         toRemove.Add(oe);
                         emptyCount++;
                         continue;

@@ -26,9 +26,10 @@ namespace OneNoteGardeBex.Features
         // 内置"待办" TagDef.symbol 值
         private const int TodoSymbol = 3;
 
-        // 置灰 span 包裹正则：匹配整段内容是单个 color:#C0C0C0 span 的 T 标签
+        // 置灰 span 包裹正则：匹配整段内容是单个 color:#C0C0C0 span 的 T 标签; the spans inside
+        // it must balance, so the closing tag at the end is its own.
         private static readonly Regex GraySpanRegex = new Regex(
-            @"^<span style=""color:#C0C0C0"">(.*)</span>$",
+            @"^<span style=""color:#C0C0C0"">((?>[^<]+|<span\b[^>]*>(?<open>)|</span>(?<-open>)|<(?!/?span\b))*(?(open)(?!)))</span>$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         // 待办项字体颜色：浅灰色 C0C0C0

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
@@ -96,9 +97,9 @@ namespace OneNoteGardeBex.OneNote
         {
             string lastMod = XDocument.Parse(pageXml).Root?.Attribute("lastModifiedTime")?.Value;
             // A missing attribute, or one TryParse rejects, leaves dt at DateTime.MinValue;
-            // TryParse resets the out value on failure.
+            // TryParse resets the out value on failure. RoundtripKind keeps a UTC value in UTC.
             DateTime dt = DateTime.MinValue;
-            if (!string.IsNullOrWhiteSpace(lastMod)) DateTime.TryParse(lastMod, out dt);
+            if (!string.IsNullOrWhiteSpace(lastMod)) DateTime.TryParse(lastMod, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out dt);
             _app.UpdatePageContent(pageXml, dt, InteropOneNote.XMLSchema.xs2013, false);
         }
 

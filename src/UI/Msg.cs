@@ -65,8 +65,9 @@ namespace OneNoteGardeBex.UI
             form.ShowInTaskbar = false;
 
             // When the foreground window belongs to another thread, this thread's input is
-            // attached to it so the dialog can take the foreground. On the same thread no attach
-            // is needed, and the finally block only detaches when it attached.
+            // attached to it so the dialog can take the foreground, and detached once it has. On
+            // the same thread no attach is needed, and the finally block only detaches when the
+            // form never came up.
             uint fgThread = GetWindowThreadProcessId(GetForegroundWindow(), out _);
             uint currentThread = GetCurrentThreadId();
             bool attached = fgThread != currentThread;
@@ -84,6 +85,7 @@ namespace OneNoteGardeBex.UI
                     form.BringToFront();
                     form.Activate();
                     form.TopMost = false;
+                    if (attached) { AttachThreadInput(currentThread, fgThread, false); attached = false; }
                 };
                 return form.ShowDialog(UiThread.Anchor);
             }

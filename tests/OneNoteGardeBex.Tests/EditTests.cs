@@ -65,15 +65,20 @@ namespace OneNoteGardeBex.Tests
         }
 
         [Fact]
-        public void CleanRemovesEmptyParagraphs()
+        public void CleanRemovesEmptyParagraphsButNotImagesOrIndentedText()
         {
-            using (var h = new Harness())
+            using (var h = new Harness(s => s.Descendants(OneNs + "OEChildren").First().Add(
+                new XElement(OneNs + "OE", new XElement(OneNs + "Image", new XAttribute("format", "png"))),
+                new XElement(OneNs + "OE", new XElement(OneNs + "T", new XCData("")),
+                    new XElement(OneNs + "OEChildren", new XElement(OneNs + "OE", new XElement(OneNs + "T", new XCData("Indented"))))))))
             {
                 h.Press("btnCleanEmpty");
                 Assert.Equal("Cleaned: removed 2 empty paragraphs, handled empty headings.", h.LastMessage);
-                var texts = h.Page("Meeting notes").Element(OneNs + "Outline").Descendants(OneNs + "T").Select(t => t.Value).ToList();
-                Assert.Equal(7, texts.Count);
-                Assert.DoesNotContain(texts, t => string.IsNullOrWhiteSpace(t));
+                var outline = h.Page("Meeting notes").Element(OneNs + "Outline");
+                var texts = outline.Descendants(OneNs + "T").Select(t => t.Value).ToList();
+                Assert.Equal(9, texts.Count);
+                Assert.Equal("Indented", texts.Last());
+                Assert.Single(outline.Descendants(OneNs + "Image"));
             }
         }
 
