@@ -342,7 +342,7 @@ namespace OneNoteGardeBex.Features
                 var doc = XDocument.Parse(xml);
                 var root = doc.Root;
 
-                var sections = new List<(string title, List<XElement> elements)>();
+                var parts = new List<(string title, List<XElement> elements)>();
                 List<XElement> current = null;
                 string currentTitle = null;
                 // Walks the top-level paragraphs of every outline in document order. A heading
@@ -359,7 +359,7 @@ namespace OneNoteGardeBex.Features
                         if (child.Name == OneNs + "OE" && IsHeading(child))
                         {
                             if (currentTitle != null && current != null)
-                                sections.Add((currentTitle, current));
+                                parts.Add((currentTitle, current));
                             var t = child.Element(OneNs + "T");
                             // The title is the heading's text with HTML markup removed. An empty
                             // or whitespace-only heading falls back to the untitled label.
@@ -374,22 +374,22 @@ namespace OneNoteGardeBex.Features
                     }
                 }
                 if (currentTitle != null && current != null)
-                    sections.Add((currentTitle, current));
+                    parts.Add((currentTitle, current));
 
                 // With a single part there is nothing to split off, so the first heading's part
                 // always stays on the original page.
-                if (sections.Count <= 1)
+                if (parts.Count <= 1)
                 {
                     Msg.Info(Strings.Page_SplitNoHeading);
                     return;
                 }
 
-                if (!Msg.Confirm(Strings.Page_SplitConfirm(sections.Count)))
+                if (!Msg.Confirm(Strings.Page_SplitConfirm(parts.Count)))
                     return;
 
                 // Every part after the first becomes a new page. A part always holds at least its
                 // heading, so this filter passes all of them.
-                var remaining = sections.Skip(1).Where(s => s.elements.Count > 0).ToList();
+                var remaining = parts.Skip(1).Where(s => s.elements.Count > 0).ToList();
                 if (remaining.Count == 0)
                 {
                     Msg.Info(Strings.Page_SplitNoHeading);
@@ -630,33 +630,33 @@ namespace OneNoteGardeBex.Features
                     return;
                 }
 
-                string notebookXml2 = provider.GetHierarchyXml(currentNotebookId, HierarchyScope.hsSections);
-                var notebookRoot2 = XDocument.Parse(notebookXml2).Root;
-                var sections2 = OneNoteGardeBex.OneNote.HierarchyHelper.CollectSections(notebookRoot2, "");
+                string notebookXml = provider.GetHierarchyXml(currentNotebookId, HierarchyScope.hsSections);
+                var notebookRoot = XDocument.Parse(notebookXml).Root;
+                var sections = HierarchyHelper.CollectSections(notebookRoot, "");
                 // The current section is removed from the choices. Section IDs are compared
                 // without regard to case.
-                var filtered2 = sections2.Where(s => !string.Equals(s.Item1, currentSectionId, StringComparison.OrdinalIgnoreCase)).ToList();
+                var targets = sections.Where(s => !string.Equals(s.Id, currentSectionId, StringComparison.OrdinalIgnoreCase)).ToList();
 
-                if (filtered2.Count == 0)
+                if (targets.Count == 0)
                 {
                     Msg.Info(Strings.Move_NoTarget);
                     return;
                 }
 
-                int? chosen2 = ShowSectionPickerDialog(Strings.Move_Title,
-                    filtered2.Select(s => s.Item2).ToList());
-                if (!chosen2.HasValue) return;
+                int? chosen = ShowSectionPickerDialog(Strings.Move_Title,
+                    targets.Select(s => s.Path).ToList());
+                if (!chosen.HasValue) return;
 
-                string targetId2 = filtered2[chosen2.Value].Item1;
+                string targetId = targets[chosen.Value].Id;
 
                 // The whole notebook's hierarchy down to pages is loaded, because the move changes
                 // two sections at once and is written as one update. The undo snapshot covers the
                 // whole notebook for the same reason.
-                string hierarchyXml2 = provider.GetHierarchyXml(currentNotebookId, HierarchyScope.hsPages);
-                UndoManager.PushHierarchy(currentNotebookId, hierarchyXml2, Strings.Undo_Action("movepage"));
+                string hierarchyXml = provider.GetHierarchyXml(currentNotebookId, HierarchyScope.hsPages);
+                UndoManager.PushHierarchy(currentNotebookId, hierarchyXml, Strings.Undo_Action("movepage"));
 
-                var newDoc2 = XDocument.Parse(hierarchyXml2);
-                var pageEl = newDoc2.Descendants(OneNs + "Page")
+                var newDoc = XDocument.Parse(hierarchyXml);
+                var pageEl = newDoc.Descendants(OneNs + "Page")
                     .FirstOrDefault(p => string.Equals(OneNoteHelper.GetId(p), pageId, StringComparison.OrdinalIgnoreCase));
                 if (pageEl == null)
                 {
@@ -664,8 +664,8 @@ namespace OneNoteGardeBex.Features
                     return;
                 }
 
-                var targetSection = newDoc2.Descendants(OneNs + "Section")
-                    .FirstOrDefault(s => string.Equals(OneNoteHelper.GetId(s), targetId2, StringComparison.OrdinalIgnoreCase));
+                var targetSection = newDoc.Descendants(OneNs + "Section")
+                    .FirstOrDefault(s => string.Equals(OneNoteHelper.GetId(s), targetId, StringComparison.OrdinalIgnoreCase));
                 if (targetSection == null)
                 {
                     Msg.Error(Strings.Move_Error(Strings.Move_NotFound));
@@ -692,9 +692,9 @@ namespace OneNoteGardeBex.Features
                     targetSection.Add(p);
                 }
 
-                provider.UpdateHierarchy(newDoc2.ToString(SaveOptions.DisableFormatting));
+                provider.UpdateHierarchy(newDoc.ToString(SaveOptions.DisableFormatting));
                 provider.NavigateTo(pageId);
-                Logger.Info("Page " + pageId + " moved to section " + targetId2);
+                Logger.Info("Page " + pageId + " moved to section " + targetId);
                 Msg.Info(Strings.Move_Done);
             }
             catch (Exception ex)
