@@ -52,7 +52,7 @@ namespace OneNoteGardeBex.AddIn
         static Connect()
         {
             _addInDirectory = System.IO.Path.GetDirectoryName(
-                System.Reflection.Assembly.GetExecutingAssembly().Location);
+                Assembly.GetExecutingAssembly().Location);
             AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
         }
 
@@ -260,23 +260,23 @@ namespace OneNoteGardeBex.AddIn
         public string GetLabel(IRibbonControl control)
         {
             // A null control passes a null id through to the string layer.
-            return OneNoteGardeBex.UI.Strings.RibbonLabel(control?.Id);
+            return Strings.RibbonLabel(control?.Id);
         }
 
         public bool GetEnabled(IRibbonControl control)
         {
             // Only btnUndo is dynamic; everything else is always available.
-            return control?.Id != "btnUndo" || OneNoteGardeBex.OneNote.UndoManager.CanUndo;
+            return control?.Id != "btnUndo" || UndoManager.CanUndo;
         }
 
         public string GetScreentip(IRibbonControl control)
         {
-            return OneNoteGardeBex.UI.Strings.RibbonScreentip(control?.Id);
+            return Strings.RibbonScreentip(control?.Id);
         }
 
         public string GetSupertip(IRibbonControl control)
         {
-            return OneNoteGardeBex.UI.Strings.RibbonSupertip(control?.Id);
+            return Strings.RibbonSupertip(control?.Id);
         }
 
         /// <summary>Maps a ribbon control id to its icon resource name (excluding extension).</summary>
@@ -395,29 +395,29 @@ namespace OneNoteGardeBex.AddIn
         {
             try
             {
-                if (!OneNoteGardeBex.OneNote.UndoManager.CanUndo)
+                if (!UndoManager.CanUndo)
                 {
-                    OneNoteGardeBex.UI.Msg.Info(OneNoteGardeBex.UI.Strings.Undo_Empty);
+                    Msg.Info(Strings.Undo_Empty);
                     return;
                 }
-                var provider = new OneNoteGardeBex.OneNote.OneNoteProvider();
+                var provider = new OneNoteProvider();
                 string feature;
                 // A false result has no exception to report, so the generic processing text is
                 // shown as the failure detail.
-                if (OneNoteGardeBex.OneNote.UndoManager.TryUndo(provider, out feature))
+                if (UndoManager.TryUndo(provider, out feature))
                 {
-                    OneNoteGardeBex.UI.Msg.Info(OneNoteGardeBex.UI.Strings.Undo_Done(feature));
+                    Msg.Info(Strings.Undo_Done(feature));
                 }
                 else
                 {
-                    OneNoteGardeBex.UI.Msg.Error(OneNoteGardeBex.UI.Strings.Undo_Failed(OneNoteGardeBex.UI.Strings.Processing));
+                    Msg.Error(Strings.Undo_Failed(Strings.Processing));
                 }
             }
             catch (Exception ex)
             {
                 // The exception text is shown to the user as well as logged.
                 Logger.Error("Undo failed", ex);
-                OneNoteGardeBex.UI.Msg.Error(OneNoteGardeBex.UI.Strings.Undo_Failed(ex.Message));
+                Msg.Error(Strings.Undo_Failed(ex.Message));
             }
         }
     }

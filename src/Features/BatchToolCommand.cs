@@ -71,7 +71,7 @@ namespace OneNoteGardeBex.Features
                             else if (ext == ".html" || ext == ".htm")
                             {
                                 // CreateNewPage + UpdatePageContent 导入 .html
-                                string htmlContent = File.ReadAllText(file, System.Text.Encoding.UTF8);
+                                string htmlContent = File.ReadAllText(file, Encoding.UTF8);
 
                                 // Pages are created before their content is written, so a failure
                                 // after this line can leave a page with just a title in the
@@ -411,7 +411,7 @@ namespace OneNoteGardeBex.Features
         static string ComputeSha256(string path)
         {
             using (var stream = File.OpenRead(path))
-            using (var sha = System.Security.Cryptography.SHA256.Create())
+            using (var sha = SHA256.Create())
                 return BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", "").ToLowerInvariant();
         }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using OneNoteGardeBex.Logging;
@@ -202,17 +204,17 @@ namespace OneNoteGardeBex.Features
             count = 0;
             if (string.IsNullOrEmpty(html) || string.IsNullOrEmpty(find)) return html;
 
-            var flags = System.Text.RegularExpressions.RegexOptions.CultureInvariant;
-            if (!matchCase) flags |= System.Text.RegularExpressions.RegexOptions.IgnoreCase;
+            var flags = RegexOptions.CultureInvariant;
+            if (!matchCase) flags |= RegexOptions.IgnoreCase;
             // The find text is escaped, so it matches literally even if it contains regex
             // characters such as '.' or '*'.
-            var regex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(find), flags);
-            var result = new System.Text.StringBuilder(html.Length);
+            var regex = new Regex(Regex.Escape(find), flags);
+            var result = new StringBuilder(html.Length);
             var replacements = 0;
 
             // Splits into whole tags, runs of text, and a lone '<' with no closing '>'; the lone
             // '<' is treated as text because it fails the EndsWith(">") test below.
-            foreach (System.Text.RegularExpressions.Match visibleMatch in System.Text.RegularExpressions.Regex.Matches(html, "<[^>]*>|[^<]+|<"))
+            foreach (Match visibleMatch in Regex.Matches(html, "<[^>]*>|[^<]+|<"))
             {
                 var visible = visibleMatch.Value;
                 if (visible.StartsWith("<") && visible.EndsWith(">"))
@@ -230,7 +232,7 @@ namespace OneNoteGardeBex.Features
                 // Splits a text run into complete entities (numeric, hex, or named of two or more
                 // characters), plain text, and a lone '&', so entities are skipped while a bare
                 // '&' can still be matched.
-                foreach (System.Text.RegularExpressions.Match entityMatch in System.Text.RegularExpressions.Regex.Matches(visible, "&(?:#[0-9]+|#x[0-9a-fA-F]+|[a-zA-Z][a-zA-Z0-9]+);|[^&]+|&"))
+                foreach (Match entityMatch in Regex.Matches(visible, "&(?:#[0-9]+|#x[0-9a-fA-F]+|[a-zA-Z][a-zA-Z0-9]+);|[^&]+|&"))
                 {
                     var value = entityMatch.Value;
                     if (value.Length > 1 && value[0] == '&' && value[value.Length - 1] == ';')
@@ -241,7 +243,7 @@ namespace OneNoteGardeBex.Features
                     // Caps this call at the one replacement still allowed in single mode: with
                     // replacements at 0 the limit is 1, after one it is 0, and Regex.Replace with
                     // a count of 0 changes nothing.
-                    var limit = replaceAll ? int.MaxValue : System.Math.Max(0, 1 - replacements);
+                    var limit = replaceAll ? int.MaxValue : Math.Max(0, 1 - replacements);
                     result.Append(regex.Replace(value, match =>
                     {
                         replacements++;
@@ -340,8 +342,8 @@ namespace OneNoteGardeBex.Features
 
                 UndoManager.PushPage(pageId, xml, Strings.Undo_Action("clean"));
                 provider.UpdatePage(doc.ToString(SaveOptions.DisableFormatting));
-                Logger.Info($"Cleaned {emptyCount} empty paragraphs, {System.Math.Max(0, headingCount)} headings");
-                Msg.Info(Strings.Edit_CleanDone(emptyCount, System.Math.Max(0, headingCount)));
+                Logger.Info($"Cleaned {emptyCount} empty paragraphs, {Math.Max(0, headingCount)} headings");
+                Msg.Info(Strings.Edit_CleanDone(emptyCount, Math.Max(0, headingCount)));
             }
             catch (Exception ex)
             {
@@ -443,9 +445,9 @@ namespace OneNoteGardeBex.Features
         /// </summary>
         private static string LayOverVisibleText(string html, string text)
         {
-            var result = new System.Text.StringBuilder(html.Length);
+            var result = new StringBuilder(html.Length);
             var index = 0;
-            foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(html, "<[^>]*>|&[^&;<]*;|[^<&]+|[<&]"))
+            foreach (Match match in Regex.Matches(html, "<[^>]*>|&[^&;<]*;|[^<&]+|[<&]"))
             {
                 var value = match.Value;
                 if (value.Length > 1 && (value[0] == '<' || value[0] == '&'))
@@ -462,7 +464,7 @@ namespace OneNoteGardeBex.Features
 
         private static string SwapCase(string text)
         {
-            var sb = new System.Text.StringBuilder(text.Length);
+            var sb = new StringBuilder(text.Length);
             foreach (var c in text)
             {
                 if (char.IsUpper(c)) sb.Append(char.ToLower(c));
@@ -582,7 +584,7 @@ namespace OneNoteGardeBex.Features
                 // DayOfWeek counts Sunday as 0, matching the Sunday-first header row.
                 var startDow = (int)firstDay.DayOfWeek; // 0 = Sunday
 
-                var sb = new System.Text.StringBuilder();
+                var sb = new StringBuilder();
                 sb.AppendLine($"📅 {now.Year} {(Strings.IsChinese ? "年" : "")} {now.Month} {(Strings.IsChinese ? "月" : "")}");
                 sb.AppendLine(Strings.IsChinese ? "日  一  二  三  四  五  六" : "Su  Mo  Tu  We  Th  Fr  Sa");
 

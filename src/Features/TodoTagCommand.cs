@@ -59,14 +59,14 @@ namespace OneNoteGardeBex.Features
                 string pageId = prov.GetCurrentPageId();
                 if (string.IsNullOrWhiteSpace(pageId))
                 {
-                    Msg.Warn(UI.Strings.Todo_NoPage);
+                    Msg.Warn(Strings.Todo_NoPage);
                     return;
                 }
 
                 // piAll is needed so the XML carries the TagDef list and the Tag elements; without
                 // them no to-do index could be matched.
                 string xml = prov.GetPageXml(pageId, Microsoft.Office.Interop.OneNote.PageInfo.piAll);
-                var doc = System.Xml.Linq.XDocument.Parse(xml);
+                var doc = XDocument.Parse(xml);
 
                 // 找出所有 symbol=3 待办标记的 index
                 var todoIndices = GetTodoIndices(doc);
@@ -109,7 +109,7 @@ namespace OneNoteGardeBex.Features
                     UndoManager.PushPage(pageId, xml, Strings.Undo_Action(completed ? "todocomplete" : "todorestore"));
                     // DisableFormatting keeps whitespace inside the text as it was; indented
                     // output could add spaces to the page content.
-                    prov.UpdatePage(doc.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+                    prov.UpdatePage(doc.ToString(SaveOptions.DisableFormatting));
                     string action = completed ? "完成" : "恢复";
                     Logger.Info($"Todos {action}d: {count}");
                     Msg.Info(completed ? Strings.Todo_CompleteDone(count) : Strings.Todo_RestoreDone(count));
@@ -154,12 +154,12 @@ namespace OneNoteGardeBex.Features
                 string pageId = prov.GetCurrentPageId();
                 if (string.IsNullOrWhiteSpace(pageId))
                 {
-                    Msg.Warn(UI.Strings.Todo_NoPage);
+                    Msg.Warn(Strings.Todo_NoPage);
                     return;
                 }
 
                 string xml = prov.GetPageXml(pageId, Microsoft.Office.Interop.OneNote.PageInfo.piAll);
-                var doc = System.Xml.Linq.XDocument.Parse(xml);
+                var doc = XDocument.Parse(xml);
 
                 var todoIndices = GetTodoIndices(doc);
 
@@ -184,7 +184,7 @@ namespace OneNoteGardeBex.Features
                         if (tElem == null) continue;
 
                         // T 标签内容可能是 CDATA
-                        var cdata = tElem.FirstNode as System.Xml.Linq.XCData;
+                        var cdata = tElem.FirstNode as XCData;
                         // Only text held as a leading CDATA node is changed; plain text children
                         // or a first node of another kind are left untouched.
                         if (cdata == null) continue;
@@ -195,7 +195,7 @@ namespace OneNoteGardeBex.Features
                         if (GraySpanRegex.IsMatch(inner)) continue;
 
                         // 去除 HTML 标签后检查是否有内容
-                        string plain = OneNoteGardeBex.OneNote.PageParser.StripHtml(inner);
+                        string plain = PageParser.StripHtml(inner);
                         // Items whose text is only markup or whitespace are skipped, so empty
                         // lines get no span and do not add to count.
                         if (string.IsNullOrWhiteSpace(plain)) continue;
@@ -210,7 +210,7 @@ namespace OneNoteGardeBex.Features
                         var tElem = oe.Element(OneNs + "T");
                         if (tElem == null) continue;
 
-                        var cdata = tElem.FirstNode as System.Xml.Linq.XCData;
+                        var cdata = tElem.FirstNode as XCData;
                         if (cdata == null) continue;
 
                         string inner = cdata.Value;
@@ -231,7 +231,7 @@ namespace OneNoteGardeBex.Features
                     // As with completion, the pre-change XML is pushed first so undo brings back
                     // the old styling.
                     UndoManager.PushPage(pageId, xml, Strings.Undo_Action(hide ? "todohide" : "todoshow"));
-                    prov.UpdatePage(doc.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+                    prov.UpdatePage(doc.ToString(SaveOptions.DisableFormatting));
                     string action = hide ? "置灰" : "恢复样式";
                     Logger.Info($"Completed todos {action}: {count}");
                     Msg.Info(hide ? Strings.Todo_HideDone(count) : Strings.Todo_ShowDone(count));
@@ -263,7 +263,7 @@ namespace OneNoteGardeBex.Features
                 string pageId = prov.GetCurrentPageId();
                 if (string.IsNullOrWhiteSpace(pageId))
                 {
-                    Msg.Warn(UI.Strings.Todo_NoPage);
+                    Msg.Warn(Strings.Todo_NoPage);
                     return;
                 }
 
@@ -279,29 +279,29 @@ namespace OneNoteGardeBex.Features
 
                 if (todos.Count == 0)
                 {
-                    Msg.Info(UI.Strings.Todo_NoTags);
+                    Msg.Info(Strings.Todo_NoTags);
                     return;
                 }
 
                 using (var dlg = new System.Windows.Forms.SaveFileDialog())
                 {
-                    dlg.Filter   = UI.Strings.Todo_ExportFilter;
-                    dlg.FileName = UI.Strings.Todo_ExportFileName;
-                    dlg.Title    = UI.Strings.Todo_ExportTitle;
+                    dlg.Filter   = Strings.Todo_ExportFilter;
+                    dlg.FileName = Strings.Todo_ExportFileName;
+                    dlg.Title    = Strings.Todo_ExportTitle;
                     if (DialogHost.Show(dlg) != System.Windows.Forms.DialogResult.OK) return;
 
-                    var sb = new System.Text.StringBuilder();
+                    var sb = new StringBuilder();
 
                     // FilterIndex counts from 1, so the first filter entry is taken as CSV and any
                     // other choice writes TXT.
                     if (dlg.FilterIndex == 1)
                     {
                         // CSV
-                        sb.AppendLine(UI.Strings.Todo_ExportCsvHeader);
+                        sb.AppendLine(Strings.Todo_ExportCsvHeader);
                         for (int i = 0; i < todos.Count; i++)
                         {
                             var block = todos[i];
-                            string status = block.Tag?.Completed == true ? UI.Strings.Completed : UI.Strings.Pending;
+                            string status = block.Tag?.Completed == true ? Strings.Completed : Strings.Pending;
                             // Doubling embedded quotes keeps a field with quotes inside as one CSV
                             // value, e.g. say "hi" becomes "say ""hi""".
                             string text   = block.Text.Replace("\"", "\"\"");
@@ -313,14 +313,14 @@ namespace OneNoteGardeBex.Features
                     else
                     {
                         // TXT
-                        sb.AppendLine(UI.Strings.Todo_ExportTxtHeader);
-                        sb.AppendLine(UI.Strings.Todo_ExportTxtPage + page.Title);
-                        sb.AppendLine(UI.Strings.Todo_ExportTxtTime + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                        sb.AppendLine(Strings.Todo_ExportTxtHeader);
+                        sb.AppendLine(Strings.Todo_ExportTxtPage + page.Title);
+                        sb.AppendLine(Strings.Todo_ExportTxtTime + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                         sb.AppendLine();
                         for (int i = 0; i < todos.Count; i++)
                         {
                             var block  = todos[i];
-                            string status = block.Tag?.Completed == true ? $"[{UI.Strings.Completed}]" : $"[{UI.Strings.Pending}]";
+                            string status = block.Tag?.Completed == true ? $"[{Strings.Completed}]" : $"[{Strings.Pending}]";
                             // Two spaces per indent level, e.g. level 2 gives four leading spaces.
                             string indent = new string(' ', block.IndentLevel * 2);
                             sb.AppendLine($"{indent}{status} {block.Text}");
@@ -331,13 +331,13 @@ namespace OneNoteGardeBex.Features
                     // non-ASCII CSV text correctly.
                     File.WriteAllText(dlg.FileName, sb.ToString(), Encoding.UTF8);
                     Logger.Info("Todos exported to " + dlg.FileName);
-                    Msg.Info(UI.Strings.Todo_ExportDone(dlg.FileName));
+                    Msg.Info(Strings.Todo_ExportDone(dlg.FileName));
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error("ExportTodos failed", ex);
-                Msg.Error(UI.Strings.Todo_ExportError(ex.Message));
+                Msg.Error(Strings.Todo_ExportError(ex.Message));
             }
         }
 
@@ -349,7 +349,7 @@ namespace OneNoteGardeBex.Features
         /// Gathers the index of every TagDef with symbol 3; a missing index maps to -1 and is
         /// dropped, so the set holds only values of 0 or more.
         /// </summary>
-        private static HashSet<int> GetTodoIndices(System.Xml.Linq.XDocument doc)
+        private static HashSet<int> GetTodoIndices(XDocument doc)
         {
             return new HashSet<int>(
                 doc.Descendants(OneNs + "TagDef")

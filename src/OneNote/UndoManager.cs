@@ -189,7 +189,7 @@ namespace OneNoteGardeBex.OneNote
                 DateTime lastMod = DateTime.MinValue;
                 if (!string.IsNullOrWhiteSpace(xml))
                 {
-                    var doc = System.Xml.Linq.XDocument.Parse(xml);
+                    var doc = XDocument.Parse(xml);
                     var attr = doc.Root?.Attribute("lastModifiedTime");
                     if (attr != null)
                         DateTime.TryParse(attr.Value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastMod);

@@ -39,7 +39,7 @@ namespace OneNoteGardeBex.UI
             this.tlp.Controls.Add(this.btnCancel, 0, 2);
             this.lblMessage.Dock = DockStyle.Fill;
             this.lblMessage.Text = Strings.Processing;
-            this.lblMessage.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.lblMessage.TextAlign = ContentAlignment.MiddleLeft;
             this.progressBar.Dock = DockStyle.Fill;
             this.progressBar.Height = 24;
             this.progressBar.Style = ProgressBarStyle.Marquee;
@@ -52,7 +52,7 @@ namespace OneNoteGardeBex.UI
                 _cts.Cancel();
                 this.Close();
             };
-            this.ClientSize = new System.Drawing.Size(380, 110);
+            this.ClientSize = new Size(380, 110);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
