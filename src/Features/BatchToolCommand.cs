@@ -327,8 +327,7 @@ namespace OneNoteGardeBex.Features
                     {
                         try
                         {
-                            var pages = provider.GetSectionPages(secId);
-                            pageCount = pages.Count;
+                            pageCount = provider.GetSectionPages(secId).Count;
                         }
                         catch { }
                     }

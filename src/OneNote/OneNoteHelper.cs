@@ -80,10 +80,9 @@ namespace OneNoteGardeBex.OneNote
         /// </summary>
         public static XElement BuildHierarchyChange(string parentId, List<XElement> orderedChildren)
         {
-            XNamespace ns = OneNs;
             // The root element takes its name from the first child's parent, e.g. Section for
             // pages; an empty list or a detached first child yields Notebook.
-            XElement result = new XElement(ns + ((orderedChildren.FirstOrDefault()?.Parent?.Name.LocalName) ?? "Notebook"),
+            XElement result = new XElement(OneNs + (orderedChildren.FirstOrDefault()?.Parent?.Name.LocalName ?? "Notebook"),
                 new XAttribute("ID", parentId));
 
             foreach (XElement child in orderedChildren)

@@ -138,7 +138,6 @@ namespace OneNoteGardeBex.OneNote
             string xml = GetHierarchyXml(sectionId, InteropOneNote.HierarchyScope.hsPages);
             return XDocument.Parse(xml)
                             .Descendants(OneNs + "Page")
-                            .Select(p => p)
                             .ToList();
         }
 
@@ -149,7 +148,6 @@ namespace OneNoteGardeBex.OneNote
             string xml = GetHierarchyXml(notebookId, InteropOneNote.HierarchyScope.hsSections);
             return XDocument.Parse(xml)
                             .Descendants(OneNs + "Section")
-                            .Select(s => s)
                             .ToList();
         }
 
