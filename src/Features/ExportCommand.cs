@@ -2,7 +2,9 @@ using System;
 using OneNoteGardeBex.Logging;
 using OneNoteGardeBex.OneNote;
 using OneNoteGardeBex.UI;
+using System.Windows.Forms;
 using System.Xml.Linq;
+using Microsoft.Office.Interop.OneNote;
 
 namespace OneNoteGardeBex.Features
 {
@@ -23,19 +25,19 @@ namespace OneNoteGardeBex.Features
                 string pageId = prov.GetCurrentPageId();
                 if (string.IsNullOrWhiteSpace(pageId)) { Msg.Warn(Strings.Export_OpenPage); return; }
 
-                using (var dlg = new System.Windows.Forms.SaveFileDialog())
+                using (var dlg = new SaveFileDialog())
                 {
                     dlg.Filter   = Strings.Export_PdfFilter;
                     dlg.FileName = Strings.Export_FileName(".pdf");
                     dlg.Title    = Strings.Export_PdfTitle;
-                    if (DialogHost.Show(dlg) != System.Windows.Forms.DialogResult.OK) return;
+                    if (DialogHost.Show(dlg) != DialogResult.OK) return;
 
                     // This inner catch reports a Publish failure with a format-specific message,
                     // while the outer catch covers getting the page and showing the dialog.
                     try
                     {
                         // 使用 Publish 直接导出 PDF
-                        prov.App.Publish(pageId, dlg.FileName, Microsoft.Office.Interop.OneNote.PublishFormat.pfPDF, "");
+                        prov.App.Publish(pageId, dlg.FileName, PublishFormat.pfPDF, "");
                         Logger.Info("Page exported to PDF: " + dlg.FileName);
                         Msg.Info(Strings.Export_PdfDone(dlg.FileName));
                     }
@@ -52,13 +54,13 @@ namespace OneNoteGardeBex.Features
         /// <summary>导出当前页为 Word（.docx）</summary>
         public static void ExportWord()
         {
-            ExportWithFormat(Strings.Export_WordFilter, Microsoft.Office.Interop.OneNote.PublishFormat.pfWord, ".docx");
+            ExportWithFormat(Strings.Export_WordFilter, PublishFormat.pfWord, ".docx");
         }
 
         /// <summary>导出当前页为 HTML</summary>
         public static void ExportHtml()
         {
-            ExportWithFormat(Strings.Export_HtmlFilter, Microsoft.Office.Interop.OneNote.PublishFormat.pfHTML, ".htm");
+            ExportWithFormat(Strings.Export_HtmlFilter, PublishFormat.pfHTML, ".htm");
         }
 
         /// <summary>导出当前页为图片（EMF）</summary>
@@ -70,16 +72,16 @@ namespace OneNoteGardeBex.Features
                 string pageId = prov.GetCurrentPageId();
                 if (string.IsNullOrWhiteSpace(pageId)) { Msg.Warn(Strings.Export_OpenPage); return; }
 
-                using (var dlg = new System.Windows.Forms.SaveFileDialog())
+                using (var dlg = new SaveFileDialog())
                 {
                     dlg.Filter   = Strings.Export_ImageFilter;
                     dlg.FileName = Strings.Export_FileName(".emf");
                     dlg.Title    = Strings.Export_ImageTitle;
-                    if (DialogHost.Show(dlg) != System.Windows.Forms.DialogResult.OK) return;
+                    if (DialogHost.Show(dlg) != DialogResult.OK) return;
 
                     // EMF is the single image format offered, so the dialog filter and default
                     // extension both name .emf.
-                    var fmt = Microsoft.Office.Interop.OneNote.PublishFormat.pfEMF;
+                    var fmt = PublishFormat.pfEMF;
 
                     try
                     {
@@ -99,7 +101,7 @@ namespace OneNoteGardeBex.Features
 
         // ---- 辅助 ----
 
-        private static void ExportWithFormat(string filter, Microsoft.Office.Interop.OneNote.PublishFormat format, string extension)
+        private static void ExportWithFormat(string filter, PublishFormat format, string extension)
         {
             var prov = Provider(); if (prov == null) return;
             try
@@ -107,14 +109,14 @@ namespace OneNoteGardeBex.Features
                 string pageId = prov.GetCurrentPageId();
                 if (string.IsNullOrWhiteSpace(pageId)) { Msg.Warn(Strings.Export_OpenPage); return; }
 
-                using (var dlg = new System.Windows.Forms.SaveFileDialog())
+                using (var dlg = new SaveFileDialog())
                 {
                     dlg.Filter   = filter;
                     // The extension passed in sets the suggested file name, so it should match the
                     // format, e.g. ".docx" for pfWord.
                     dlg.FileName = Strings.Export_FileName(extension);
                     dlg.Title    = Strings.Export_DialogTitle;
-                    if (DialogHost.Show(dlg) != System.Windows.Forms.DialogResult.OK) return;
+                    if (DialogHost.Show(dlg) != DialogResult.OK) return;
 
                     try
                     {

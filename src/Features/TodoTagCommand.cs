@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using System.Xml.Linq;
+using Microsoft.Office.Interop.OneNote;
 using OneNoteGardeBex.Logging;
 using OneNoteGardeBex.OneNote;
 using OneNoteGardeBex.OneNote.Models;
@@ -65,7 +67,7 @@ namespace OneNoteGardeBex.Features
 
                 // piAll is needed so the XML carries the TagDef list and the Tag elements; without
                 // them no to-do index could be matched.
-                string xml = prov.GetPageXml(pageId, Microsoft.Office.Interop.OneNote.PageInfo.piAll);
+                string xml = prov.GetPageXml(pageId, PageInfo.piAll);
                 var doc = XDocument.Parse(xml);
 
                 // 找出所有 symbol=3 待办标记的 index
@@ -158,7 +160,7 @@ namespace OneNoteGardeBex.Features
                     return;
                 }
 
-                string xml = prov.GetPageXml(pageId, Microsoft.Office.Interop.OneNote.PageInfo.piAll);
+                string xml = prov.GetPageXml(pageId, PageInfo.piAll);
                 var doc = XDocument.Parse(xml);
 
                 var todoIndices = GetTodoIndices(doc);
@@ -283,12 +285,12 @@ namespace OneNoteGardeBex.Features
                     return;
                 }
 
-                using (var dlg = new System.Windows.Forms.SaveFileDialog())
+                using (var dlg = new SaveFileDialog())
                 {
                     dlg.Filter   = Strings.Todo_ExportFilter;
                     dlg.FileName = Strings.Todo_ExportFileName;
                     dlg.Title    = Strings.Todo_ExportTitle;
-                    if (DialogHost.Show(dlg) != System.Windows.Forms.DialogResult.OK) return;
+                    if (DialogHost.Show(dlg) != DialogResult.OK) return;
 
                     var sb = new StringBuilder();
 
