@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
@@ -51,7 +52,7 @@ namespace OneNoteGardeBex.AddIn
         /// </summary>
         static Connect()
         {
-            _addInDirectory = System.IO.Path.GetDirectoryName(
+            _addInDirectory = Path.GetDirectoryName(
                 Assembly.GetExecutingAssembly().Location);
             AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
         }
@@ -80,8 +81,8 @@ namespace OneNoteGardeBex.AddIn
             try
             {
                 var name = new AssemblyName(args.Name);
-                var candidate = System.IO.Path.Combine(_addInDirectory, name.Name + ".dll");
-                if (System.IO.File.Exists(candidate))
+                var candidate = Path.Combine(_addInDirectory, name.Name + ".dll");
+                if (File.Exists(candidate))
                 {
                     return Assembly.LoadFrom(candidate);
                 }
@@ -196,7 +197,7 @@ namespace OneNoteGardeBex.AddIn
                         // parse.
                         return EmptyRibbonXml;
                     }
-                    using (var reader = new System.IO.StreamReader(stream))
+                    using (var reader = new StreamReader(stream))
                     {
                         return reader.ReadToEnd();
                     }

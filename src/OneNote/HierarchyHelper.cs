@@ -69,7 +69,7 @@ namespace OneNoteGardeBex.OneNote
                     // Notes".
                     string name = Regex.Replace(OneNoteHelper.GetName(section), @"^\d+[\s\.\-_]*", "");
                     var copy = CopySection(section);
-                    copy.SetAttributeValue("name", $"{seq}".PadLeft(width, '0') + " " + name);
+                    copy.SetAttributeValue("name", seq.ToString().PadLeft(width, '0') + " " + name);
                     newContainer.Add(copy);
                 }
                 else if (child.Name == OneNs + "SectionGroup")

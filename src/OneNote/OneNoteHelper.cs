@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -68,7 +70,7 @@ namespace OneNoteGardeBex.OneNote
             // A dot must be followed by a digit to count: "01. Chapter" gives 1, while "1.10"
             // gives 1.1, which puts "1.10" before "1.2".
             Match m = Regex.Match(name.Trim(), @"^(\d+(\.\d+)?)");
-            return m.Success && double.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double d) ? d : double.MaxValue;
+            return m.Success && double.TryParse(m.Groups[1].Value, NumberStyles.Any, CultureInfo.InvariantCulture, out double d) ? d : double.MaxValue;
         }
 
         // ── Hierarchy mutation helpers ─────────────────────────────────
@@ -123,7 +125,7 @@ namespace OneNoteGardeBex.OneNote
             if (string.IsNullOrWhiteSpace(path)) return 0L;
             try
             {
-                System.IO.FileInfo fi = new System.IO.FileInfo(path);
+                FileInfo fi = new FileInfo(path);
                 return fi.Exists ? fi.Length : 0L;
             }
             catch { return 0L; }
